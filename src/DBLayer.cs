@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using MySql.Data.MySqlClient;
+
+namespace ServerApps
+{
+    class DBLayer
+    {
+        private MySqlConnection con = null;
+        private MySqlCommand cmd = null;
+
+        /// <summary>
+        /// connect to database
+        /// </summary>
+        public void connectDatabase()
+        {
+            Console.WriteLine("MYSQL >> Initaiting database connection at: localhost");
+            String connectionString = "Server=localhost;Database=letschatdb;Uid=root;Pwd=;";
+            try
+            {
+                con = new MySqlConnection(connectionString);
+                con.Open();
+                Console.WriteLine("MYSQL >> Connection established");
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("MYSQL >> " + e.ToString());
+            }
+        }
+
+        /// <summary>
+        /// close connection with database
+        /// </summary>
+        public void closeConnection()
+        {
+            con.Close();
+            con.Dispose();
+        }
+
+
+        /// <summary>
+        /// execute query that doesn't retrieve data from database
+        /// </summary>
+        /// <param name="str">query</param>
+        /// <returns>number of affected rows</returns>
+        public int executeNonQuery(StringBuilder str)
+        {
+            cmd = new MySqlCommand();
+            cmd.Connection = con;
+            cmd.CommandText = str.ToString();
+            int result = cmd.ExecuteNonQuery();
+            return result;
+        }
+
+        /// <summary>
+        /// execute query that doesn't retrieve data from database, with parameters
+        /// </summary>
+        /// <param name="str">query</param>
+        /// <param name="parameters">query parameters</param>
+        /// <returns>number of affected rows</returns>
+        public int executeNonQuery(StringBuilder str, params MySqlParameter[] parameters)
+        {
+            cmd = new MySqlCommand();
+            cmd.Connection = con;
+            cmd.CommandText = str.ToString();
+            cmd.Parameters.AddRange(parameters);
+            int result = cmd.ExecuteNonQuery();
+            return result;
+        }
+
+        /// <summary>
+        /// execute scalar query command that return 1 value
+        /// </summary>
+        /// <param name="str">SQL command</param>
+        /// <returns>int</returns>
+        public int executeScalar(StringBuilder str)
+        {
+            cmd = new MySqlCommand();
+            cmd.Connection = con;
+            cmd.CommandText = str.ToString();
+            int result = int.Parse(cmd.ExecuteScalar().ToString());
+            return result;
+        }
+
+        /// <summary>
+        /// execute scalar query command that return 1 value, with parameters
+        /// </summary>
+        /// <param name="str">SQL command</param>
+        /// <param name="parameters">query parameters</param>
+        /// <returns>int</returns>
+        public int executeScalar(StringBuilder str, params MySqlParameter[] parameters)
+        {
+            cmd = new MySqlCommand();
+            cmd.Connection = con;
+            cmd.CommandText = str.ToString();
+            cmd.Parameters.AddRange(parameters);
+            int result = int.Parse(cmd.ExecuteScalar().ToString());
+            return result;
+        }
+
+        /// <summary>
+        /// retrieve database value
+        /// </summary>
+        /// <param name="str">stringbuilder : query</param>
+        /// <returns>mysqldatareader</returns>
+        public MySqlDataReader executeReader(StringBuilder str)
+        {
+            cmd = new MySqlCommand();
+            cmd.Connection = con;
+            cmd.CommandText = str.ToString();
+            MySqlDataReader reader = cmd.ExecuteReader();
+            return reader;
+        }
+
+        /// <summary>
+        /// retrieve database value, with parameters
+        /// </summary>
+        /// <param name="str">stringbuilder : query</param>
+        /// <param name="parameters">query parameters</param>
+        /// <returns>mysqldatareader</returns>
+        public MySqlDataReader executeReader(StringBuilder str, params MySqlParameter[] parameters)
+        {
+            cmd = new MySqlCommand();
+            cmd.Connection = con;
+            cmd.CommandText = str.ToString();
+            cmd.Parameters.AddRange(parameters);
+            MySqlDataReader reader = cmd.ExecuteReader();
+            return reader;
+        }
+
+    }
+}

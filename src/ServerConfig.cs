@@ -1,0 +1,32 @@
+using System;
+using System.Net.Mail;
+
+namespace ServerApps
+{
+    class ServerConfig
+    {
+        public const String VERSION = "0.3";
+        public const int inTCPport = 1410;
+        public const int outTCPport = 1411;
+        public const int listenChat = 10001;
+        public const int sendChat = 10002;
+        public const String SERVER = "localhost";
+        public const String DBASE = "letschatdb";
+        public const String USER = "root";
+        public const String PASS = "";
+        public const String emailAddress = "noreply@letschat.example";
+        public const String emailPassword = "YOUR_EMAIL_PASSWORD";
+        public const string name = "Letschat";
+
+        public static SmtpClient mailServer = new SmtpClient
+        {
+            Host = "smtp.gmail.com",
+            Port = 587,
+            EnableSsl = true,
+            DeliveryMethod = SmtpDeliveryMethod.Network,
+            UseDefaultCredentials = false,
+            Credentials = new System.Net.NetworkCredential("noreply@letschat.example", "YOUR_EMAIL_PASSWORD"),
+            Timeout = 20000
+        };
+    }
+}
