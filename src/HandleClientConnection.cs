@@ -96,8 +96,8 @@ namespace ServerApps
                         }
                         Login paramLogin = new Login(param.Username, param.Password);
                         userdal = new UserDAL(paramLogin);
-                        userdal.retrieveData();
-                        dataKlien = userdal.getUserData();
+                        if (userdal.retrieveData() != 0)
+                            dataKlien = userdal.getUserData();
                         koneksiKlien.sendData(response);
                     }
                     //activation code

@@ -20,9 +20,9 @@ namespace ServerApps
 
         public static SmtpClient mailServer = new SmtpClient
         {
-            Host = "smtp.gmail.com",
-            Port = 587,
-            EnableSsl = true,
+            Host = Environment.GetEnvironmentVariable("LETSCHAT_SMTP_HOST") ?? "smtp.gmail.com",
+            Port = int.Parse(Environment.GetEnvironmentVariable("LETSCHAT_SMTP_PORT") ?? "587"),
+            EnableSsl = bool.Parse(Environment.GetEnvironmentVariable("LETSCHAT_SMTP_SSL") ?? "true"),
             DeliveryMethod = SmtpDeliveryMethod.Network,
             UseDefaultCredentials = false,
             Credentials = new System.Net.NetworkCredential("noreply@letschat.example", "YOUR_EMAIL_PASSWORD"),
