@@ -23,9 +23,8 @@ namespace ServerApps
             query.Append("SELECT userSession, ipAddress FROM user WHERE UserId=@userId");
             Console.WriteLine(query);
             MySql.Data.MySqlClient.MySqlDataReader reader = mysql.executeReader(query, new MySql.Data.MySqlClient.MySqlParameter("@userId", userId));
-            reader.Read();
             String userStatus;
-            if (reader.GetString(0).Equals("ONLINE"))
+            if (reader.Read() && reader.GetString(0).Equals("ONLINE"))
             {
                 userStatus = reader.GetString(1);
             }
@@ -43,8 +42,7 @@ namespace ServerApps
             query.Append("SELECT UserName FROM user WHERE UserId=@userId");
             Console.WriteLine(query);
             MySql.Data.MySqlClient.MySqlDataReader reader = mysql.executeReader(query, new MySql.Data.MySqlClient.MySqlParameter("@userId", userId));
-            reader.Read();
-            String userStatus = reader.GetString(0);
+            String userStatus = reader.Read() ? reader.GetString(0) : "";
             
             mysql.closeConnection();
             return userStatus;
@@ -61,7 +59,7 @@ namespace ServerApps
                 new MySql.Data.MySqlClient.MySqlParameter("@user2", user2));
 
             mysql.closeConnection();
-            if (count == 1)
+            if (count > 0)
                 return true;
             return false;
         }
@@ -151,7 +149,11 @@ namespace ServerApps
             query.Append("SELECT user1, user2, deletechat FROM chatlist WHERE chatlistid=@chatid");
             Console.WriteLine(query);
             MySql.Data.MySqlClient.MySqlDataReader reader = mysql.executeReader(query, new MySql.Data.MySqlClient.MySqlParameter("@chatid", chatid));
-            reader.Read();
+            if (!reader.Read())
+            {
+                mysql.closeConnection();
+                return;
+            }
             String deleteChat = reader.GetString(2);
             if (reader.GetString(0).Equals(userData.Userid))
                 deleteChat = "0"+deleteChat.Remove(0,1);

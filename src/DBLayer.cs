@@ -17,7 +17,7 @@ namespace ServerApps
         public void connectDatabase()
         {
             Console.WriteLine("MYSQL >> Initaiting database connection at: localhost");
-            String connectionString = "Server=localhost;Database=letschatdb;Uid=root;Pwd=;";
+            String connectionString = "Server=" + ServerConfig.SERVER + ";Database=" + ServerConfig.DBASE + ";Uid=" + ServerConfig.USER + ";Pwd=" + ServerConfig.PASS + ";";
             try
             {
                 con = new MySqlConnection(connectionString);
@@ -27,6 +27,7 @@ namespace ServerApps
             catch (Exception e)
             {
                 Console.WriteLine("MYSQL >> " + e.ToString());
+                throw;
             }
         }
 

@@ -354,7 +354,7 @@ namespace ServerApps
                 }
                 catch (Exception ex)
                 {
-                    koneksiKlien.closeConnection();
+                    chatListner.closeConnection();
                     break;
                 }
             }

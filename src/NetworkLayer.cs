@@ -3,12 +3,13 @@ using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Net;
+using System.Reflection;
 
 namespace ServerApps
 {
     class NetworkLayer
     {
-        TcpClient clientSocket = new TcpClient();
+        TcpClient clientSocket;
         NetworkStream serverStream;
         IFormatter formatter;
         public NetworkLayer(TcpClient klien)
@@ -21,6 +22,7 @@ namespace ServerApps
         public Letschat.CommunicationProtocol getData()
         {
             formatter = new BinaryFormatter();
+            formatter.Binder = new ProtocolBinder();
             serverStream = clientSocket.GetStream();
             Letschat.CommunicationProtocol data = (Letschat.CommunicationProtocol)formatter.Deserialize(serverStream);
             return data;
@@ -54,5 +56,15 @@ namespace ServerApps
         }
     }
 
-    
+    //lets the formatter make only the types of the Letschat protocol out of what a peer sends
+    class ProtocolBinder : SerializationBinder
+    {
+        public override Type BindToType(String assemblyName, String typeName)
+        {
+            Type type = typeof(Letschat.CommunicationProtocol).Assembly.GetType(typeName);
+            if (type == null || new AssemblyName(assemblyName).Name != type.Assembly.GetName().Name)
+                throw new SerializationException("Not a Letschat type: " + typeName + ", " + assemblyName);
+            return type;
+        }
+    }
 }

@@ -38,6 +38,7 @@ namespace ServerApps
             catch (Exception e)
             {
                 Console.WriteLine("SERVER: " + e.ToString());
+                Environment.Exit(1);
             }
             int counter = 0;
             while (true)

@@ -12,13 +12,14 @@ namespace ServerApps
         public const int sendChat = 10002;
         public const String SERVER = "localhost";
         public const String DBASE = "letschatdb";
-        public const String USER = "root";
-        public const String PASS = "";
+        public static readonly String USER = Environment.GetEnvironmentVariable("LETSCHAT_DB_USER") ?? "root";
+        public static readonly String PASS = Environment.GetEnvironmentVariable("LETSCHAT_DB_PASS") ?? "";
         public const String emailAddress = "noreply@letschat.example";
         public const String emailPassword = "YOUR_EMAIL_PASSWORD";
         public const string name = "Letschat";
 
-        public static SmtpClient mailServer = new SmtpClient
+        //a new client for each mail, since one SmtpClient sends one mail at a time
+        public static SmtpClient mailServer => new SmtpClient
         {
             Host = Environment.GetEnvironmentVariable("LETSCHAT_SMTP_HOST") ?? "smtp.gmail.com",
             Port = int.Parse(Environment.GetEnvironmentVariable("LETSCHAT_SMTP_PORT") ?? "587"),

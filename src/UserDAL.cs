@@ -35,6 +35,22 @@ namespace ServerApps
             return value == null ? null : MySqlHelper.EscapeString(value);
         }
 
+        //PBKDF2 hash of a password as "salt:hash" in base64, with the salt stored with the user's account (a new salt for a new user)
+        private static string hashPassword(string user, string password)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            DBLayer mysql = new DBLayer();
+            mysql.connectDatabase();
+            StringBuilder query = new StringBuilder();
+            query.Append("SELECT Password FROM user WHERE UserName=@username");
+            MySqlDataReader dr = mysql.executeReader(query, new MySqlParameter("@username", user));
+            if (dr.Read())
+                salt = Convert.FromBase64String(dr.GetString(0).Split(':')[0]);
+            mysql.closeConnection();
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
+        }
+
         public Boolean isUsernameExists(string inUser)
         {
             Console.WriteLine("username exist start");
@@ -89,8 +105,7 @@ namespace ServerApps
 
             String ip;
             MySqlDataReader dr = mysql.executeReader(query);
-            dr.Read();
-            ip = dr.GetString(0);
+            ip = dr.Read() ? dr.GetString(0) : "";
             Console.WriteLine(ip);
             mysql.closeConnection();
             return ip;
@@ -105,8 +120,7 @@ namespace ServerApps
             Console.WriteLine(query);
 
             MySqlDataReader dr = mysql.executeReader(query);
-            dr.Read();
-            Boolean isOnline = dr.GetString(0).Equals("ONLINE");
+            Boolean isOnline = dr.Read() && dr.GetString(0).Equals("ONLINE");
             mysql.closeConnection();
             return isOnline;
         }
@@ -121,8 +135,7 @@ namespace ServerApps
 
             String displayName;
             MySqlDataReader dr = mysql.executeReader(query);
-            dr.Read();
-            displayName = dr.GetString(0);
+            displayName = dr.Read() ? dr.GetString(0) : "";
             Console.WriteLine(displayName);
             mysql.closeConnection();
             return displayName;
@@ -140,7 +153,7 @@ namespace ServerApps
             mysql = new DBLayer();
             mysql.connectDatabase();
             query = new StringBuilder();
-            query.Append("SELECT * FROM user WHERE username='" + escape(username) + "' AND password='" + escape(password) + "' LIMIT 1;");
+            query.Append("SELECT * FROM user WHERE username='" + escape(username) + "' AND password='" + escape(hashPassword(username, password)) + "' LIMIT 1;");
 
             MySqlDataReader dr = mysql.executeReader(query);
 
@@ -327,7 +340,7 @@ namespace ServerApps
             mysql.connectDatabase();
             StringBuilder query = new StringBuilder();
             query.Append("INSERT INTO user (username, password, fullname, email, displayname, activationcode) " +
-                "VALUES ('" + escape(this.username) + "', '" + escape(this.password) + "', '" + escape(this.fullname) + "', '" + escape(this.email)
+                "VALUES ('" + escape(this.username) + "', '" + escape(hashPassword(this.username, this.password)) + "', '" + escape(this.fullname) + "', '" + escape(this.email)
                 + "', '" + escape(this.displayName) + "', '" + this.code + "')");
             int queryResult = mysql.executeNonQuery(query);
             mysql.closeConnection();
@@ -419,7 +432,7 @@ namespace ServerApps
                 if (withnewpassword)
                 {
                     query.Append("UPDATE user SET DisplayName = '" + escape(userProfile.DisplayName) + "', Status = '"
-                     + escape(userProfile.Status) + "', Password = '" + escape(userProfile.NewPassword) + "' WHERE UserId = " + userProfile.UserId);
+                     + escape(userProfile.Status) + "', Password = '" + escape(hashPassword(userProfile.Username, userProfile.NewPassword)) + "' WHERE UserId = " + userProfile.UserId);
                     Console.WriteLine("setUserProfile - With Pass");
                 }
                 else
@@ -443,7 +456,7 @@ namespace ServerApps
             mysql = new DBLayer();
             mysql.connectDatabase();
             query = new StringBuilder();
-            query.Append("SELECT UserId FROM user WHERE UserName = '" + escape(userProfile.Username) + "' AND Password = '" + escape(userProfile.Password) + "'");
+            query.Append("SELECT UserId FROM user WHERE UserName = '" + escape(userProfile.Username) + "' AND Password = '" + escape(hashPassword(userProfile.Username, userProfile.Password)) + "'");
 
             MySqlDataReader dr = mysql.executeReader(query);
             if (dr.Read() && dr.GetInt32(0) > 0)
@@ -467,7 +480,7 @@ namespace ServerApps
             mysql.connectDatabase();
             query = new StringBuilder();
             query.Append("DELETE FROM user WHERE Userid = '" + escape(delAcc.UserId) + "' AND Username = '" + escape(delAcc.Username)
-                 + "' AND email = '" + escape(delAcc.Email) + "' AND Password = '" + escape(delAcc.Password) + "'");
+                 + "' AND email = '" + escape(delAcc.Email) + "' AND Password = '" + escape(hashPassword(delAcc.Username, delAcc.Password)) + "'");
             int check = mysql.executeNonQuery(query);
             mysql.closeConnection();
 

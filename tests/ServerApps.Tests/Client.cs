@@ -27,6 +27,11 @@ namespace ServerApps.Tests
         public T ask<T>(CommunicationProtocol data)
         {
             send(data);
+            return receive<T>();
+        }
+
+        public T receive<T>()
+        {
             return (T)new BinaryFormatter().Deserialize(requests.GetStream());
         }
 

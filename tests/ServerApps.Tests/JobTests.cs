@@ -103,8 +103,9 @@ namespace ServerApps.Tests
         {
             using Client c = new Client();
             Account a = register(c, false);
-            Assert.Equal(a.Username + "|" + a.Password + "|Full " + a.Username + "|" + a.Email + "|" + a.DisplayName + "|OFFLINE",
-                db("SELECT CONCAT_WS('|', UserName, Password, FullName, Email, DisplayName, UserSession) FROM user WHERE UserId=@p0", a.Id));
+            Assert.Equal(a.Username + "|Full " + a.Username + "|" + a.Email + "|" + a.DisplayName + "|OFFLINE",
+                db("SELECT CONCAT_WS('|', UserName, FullName, Email, DisplayName, UserSession) FROM user WHERE UserId=@p0", a.Id));
+            Assert.DoesNotContain(a.Password, db("SELECT Password FROM user WHERE UserId=@p0", a.Id));
             Assert.Equal(db("SELECT ActivationCode FROM user WHERE UserId=@p0", a.Id), a.Code);
             Assert.Matches("^[A-Z0-9]{10}$", a.Code);
 
@@ -113,6 +114,17 @@ namespace ServerApps.Tests
             Assert.Equal(ResponseFlags.UsernameUsed, c.answer(new Register(a.Username, "other", "x" + a.Email, "x", "x")));
             Assert.Equal(ResponseFlags.Unactivate, c.answer(new Login(a.Username, a.Password)));
             Assert.Single(mailsTo(a.Email));
+
+            //clients that register at the same time each get their mail
+            Client[] together = Enumerable.Range(0, 6).Select(i => new Client()).ToArray();
+            for (int i = 0; i < together.Length; i++)
+                together[i].send(new Register(i + a.Username, "pw", i + a.Email, "x", "x"));
+            for (int i = 0; i < together.Length; i++)
+            {
+                Assert.Equal(ResponseFlags.Registered, together[i].receive<Response>().ResponseCode);
+                Assert.Single(mailsTo(i + a.Email));
+                together[i].Dispose();
+            }
         }
 
         [Fact]
@@ -186,6 +198,10 @@ namespace ServerApps.Tests
             ChatDetails online = ca.ask<ChatDetails>(new Chat(b.Id));
             Assert.Equal("127.0.0.1", online.UserStatus);
             Assert.Equal(offline.ChatId, online.ChatId);
+
+            //an id with no account is offline, and the connection stays open
+            Assert.Equal("offline", ca.ask<ChatDetails>(new Chat("999999999")).UserStatus);
+            Assert.Equal(offline.ChatId, openChat(ca, b));
         }
 
         [Fact]
@@ -261,6 +277,7 @@ namespace ServerApps.Tests
             String chatId = openChat(ca, b);
             say(ca, b, chatId, "hello");
 
+            cb.send(new Request(RequestFlags.deleteChatList, "999999999"));
             cb.send(new Request(RequestFlags.deleteChatList, chatId));
             Assert.Empty(chatList(cb).ChatContents);
             Assert.Equal(chatId, Assert.Single(chatList(ca).ChatContents).Chatid);
