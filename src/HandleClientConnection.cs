@@ -335,11 +335,11 @@ namespace ServerApps
                         Console.WriteLine("tststs");
                         try
                         {
-                            Console.WriteLine("<< " + userIP + " " + 10002);
-                            clientSocket.Connect(userIP, 10002);
+                            Console.WriteLine("<< " + userIP + " " + ServerConfig.sendChat);
+                            clientSocket.Connect(userIP, ServerConfig.sendChat);
                             koneksi = new NetworkLayer(clientSocket);
                             koneksi.sendData(chatcontent);
-                            Console.WriteLine("<< " + userIP + " " + 10002);
+                            Console.WriteLine("<< " + userIP + " " + ServerConfig.sendChat);
                         }
                         catch (Exception ex)
                         {

@@ -26,7 +26,7 @@ namespace ServerApps
             EnableSsl = bool.Parse(Environment.GetEnvironmentVariable("LETSCHAT_SMTP_SSL") ?? "true"),
             DeliveryMethod = SmtpDeliveryMethod.Network,
             UseDefaultCredentials = false,
-            Credentials = new System.Net.NetworkCredential("noreply@letschat.example", "YOUR_EMAIL_PASSWORD"),
+            Credentials = new System.Net.NetworkCredential(emailAddress, emailPassword),
             Timeout = 20000
         };
     }
