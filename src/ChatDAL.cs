@@ -180,7 +180,7 @@ namespace ServerApps
             StringBuilder query = new StringBuilder();
             query.Append("INSERT INTO `chatreply` (`replyId`, `chatlistId`, `senderId`, `senderIp`, `text`, `time`) VALUES (NULL, @chatid, @senderId, '', @message, now());");
             Console.WriteLine(query);
-            int result = mysql.executeNonQuery(query,
+            mysql.executeNonQuery(query,
                 new MySql.Data.MySqlClient.MySqlParameter("@chatid", chat.Chatid),
                 new MySql.Data.MySqlClient.MySqlParameter("@senderId", chat.SenderId),
                 new MySql.Data.MySqlClient.MySqlParameter("@message", chat.Message));

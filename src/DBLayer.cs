@@ -51,8 +51,7 @@ namespace ServerApps
             cmd = new MySqlCommand();
             cmd.Connection = con;
             cmd.CommandText = str.ToString();
-            int result = cmd.ExecuteNonQuery();
-            return result;
+            return cmd.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -67,8 +66,7 @@ namespace ServerApps
             cmd.Connection = con;
             cmd.CommandText = str.ToString();
             cmd.Parameters.AddRange(parameters);
-            int result = cmd.ExecuteNonQuery();
-            return result;
+            return cmd.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -81,8 +79,7 @@ namespace ServerApps
             cmd = new MySqlCommand();
             cmd.Connection = con;
             cmd.CommandText = str.ToString();
-            int result = int.Parse(cmd.ExecuteScalar().ToString());
-            return result;
+            return int.Parse(cmd.ExecuteScalar().ToString());
         }
 
         /// <summary>
@@ -97,8 +94,7 @@ namespace ServerApps
             cmd.Connection = con;
             cmd.CommandText = str.ToString();
             cmd.Parameters.AddRange(parameters);
-            int result = int.Parse(cmd.ExecuteScalar().ToString());
-            return result;
+            return int.Parse(cmd.ExecuteScalar().ToString());
         }
 
         /// <summary>
@@ -111,8 +107,7 @@ namespace ServerApps
             cmd = new MySqlCommand();
             cmd.Connection = con;
             cmd.CommandText = str.ToString();
-            MySqlDataReader reader = cmd.ExecuteReader();
-            return reader;
+            return cmd.ExecuteReader();
         }
 
         /// <summary>
@@ -127,8 +122,7 @@ namespace ServerApps
             cmd.Connection = con;
             cmd.CommandText = str.ToString();
             cmd.Parameters.AddRange(parameters);
-            MySqlDataReader reader = cmd.ExecuteReader();
-            return reader;
+            return cmd.ExecuteReader();
         }
 
     }

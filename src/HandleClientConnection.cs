@@ -210,7 +210,7 @@ namespace ServerApps
                         bool result = userdal.deleteUserAccount();
                         if (result)
                             response = new Response(ResponseFlags.AccountDeleted);
-                        else if (!result)
+                        else
                             response = new Response(ResponseFlags.AccountDeletionFailed);
                         koneksiKlien.sendData(response);
                     }

@@ -24,8 +24,7 @@ namespace ServerApps
             formatter = new BinaryFormatter();
             formatter.Binder = new ProtocolBinder();
             serverStream = clientSocket.GetStream();
-            Letschat.CommunicationProtocol data = (Letschat.CommunicationProtocol)formatter.Deserialize(serverStream);
-            return data;
+            return (Letschat.CommunicationProtocol)formatter.Deserialize(serverStream);
         }
 
         /// <summary>

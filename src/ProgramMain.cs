@@ -25,9 +25,6 @@ namespace ServerApps
             TcpListener chatListenerSocket = new TcpListener(ServerConfig.listenChat);
             TcpClient chatInterfaceSocket = null;
 
-            TcpClient chatListenerClientSocket = new TcpClient();
-            TcpClient chatSocket = new TcpClient();
-
             try
             {
                 serverSocket.Start();
