@@ -14,7 +14,7 @@ namespace ServerApps
 
         }
 
-        public String isUserOnline(string userId)
+        public String getUserStatus(string userId)
         {
             Console.WriteLine("asdasdasdasd");
             mysql = new DBLayer();
@@ -42,10 +42,10 @@ namespace ServerApps
             query.Append("SELECT UserName FROM user WHERE UserId=@userId");
             Console.WriteLine(query);
             MySql.Data.MySqlClient.MySqlDataReader reader = mysql.executeReader(query, new MySql.Data.MySqlClient.MySqlParameter("@userId", userId));
-            String userStatus = reader.Read() ? reader.GetString(0) : "";
+            String userName = reader.Read() ? reader.GetString(0) : "";
             
             mysql.closeConnection();
-            return userStatus;
+            return userName;
         }
 
         private bool isUserEverChat(string user1, string user2)

@@ -124,7 +124,7 @@ namespace ServerApps
                         Chat cht = (Chat)data;
                         ChatDAL chatdal = new ChatDAL();
                         Console.WriteLine("a");
-                        string userStatus = chatdal.isUserOnline(cht.UserIdTo);
+                        string userStatus = chatdal.getUserStatus(cht.UserIdTo);
                         Console.WriteLine("b");
                         string chatid = chatdal.getChatID(dataKlien.Userid, cht.UserIdTo);
                         UserDAL userdal = new UserDAL();

@@ -418,7 +418,7 @@ namespace ServerApps
 
         public int setUserProfile(Boolean withnewpassword)
         {
-            getUserIdWithmPwd();
+            getUserIdWithPwd();
             if (userProfile.UserId == "0")
                 return -1; //UserName and Password Invalid
             else
@@ -450,7 +450,7 @@ namespace ServerApps
             }
         }
 
-        public void getUserIdWithmPwd()
+        public void getUserIdWithPwd()
         {
             Console.WriteLine("getUserIdFromPwd");
             mysql = new DBLayer();
