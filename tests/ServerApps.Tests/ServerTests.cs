@@ -18,9 +18,9 @@ namespace ServerApps.Tests
         public String Id, Username, Password, Email, DisplayName, Code;
     }
 
-    //each job of the server, tried as a client uses it
+    //each request of the server, tried as a client uses it
     [Collection("server")]
-    public class JobTests
+    public class ServerTests
     {
         private const String connection = "Server=localhost;Database=letschatdb;Uid=root;Pwd=;";
 
